@@ -13,14 +13,14 @@ namespace FenleNix.Default {
 		public static string AppId { get; set; }
 
 		/// <summary>
-		/// MainUrl ends in a slash, so with the default the result has a double slash before "api".
+		/// MainUrl may end in a slash; it is joined to the path with one slash.
 		/// </summary>
 		public static string InAppListUrl {
-			get { return string.Format("{0}/api/apps/{1}/products", MainUrl, AppId); }
+			get { return string.Format("{0}/api/apps/{1}/products", MainUrl.TrimEnd('/'), AppId); }
 		}
 
 		public static string RemoteContentUrl {
-			get { return string.Format("{0}/aps/{1}/remote_resources", MainUrl, AppId); }
+			get { return string.Format("{0}/aps/{1}/remote_resources", MainUrl.TrimEnd('/'), AppId); }
 		}
 	}
 }

@@ -22,9 +22,8 @@ namespace FenleNix.Default.RemoteContent {
                 if (!File.Exists(FilePath)) {
                     return false;
                 }
-                // GetLastWriteTime returns local time while Updated is marked UTC, so the
-                // comparison is off by the machine's UTC offset.
-                return File.GetLastWriteTime(FilePath) >= Updated;
+                // Updated is UTC, so the file's write time is read in UTC too.
+                return File.GetLastWriteTimeUtc(FilePath) >= Updated;
             }
         }
 

@@ -58,12 +58,11 @@ namespace FenleNix.Default.RemoteContent {
             try {
                 var responce = HttpRequestHelper.HttpGet(Config.RemoteContentUrl);
                 var contentList = ParseResponce(responce);
-                // The raw response is cached even when it failed to parse, so the next start may
-                // load an unusable list.
-                SaveCachedContentList(responce);
                 if (contentList == null) {
                     task.Finish(false, "Can't parse content list");
                 } else {
+                    // Only an answer that parsed is cached, so the next start loads a usable list.
+                    SaveCachedContentList(responce);
                     _contentList = contentList;
                     task.FinishSuccessfully(_contentList);
                 }

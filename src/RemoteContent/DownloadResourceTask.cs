@@ -58,9 +58,7 @@ namespace FenleNix.Default.RemoteContent
 				catch (Exception e)
 				{
 					Log.E("Can't download content file: " + _content.Identifier, e);
-					// Unlike the non-200 path, this Finish runs on the pool thread rather than
-					// being posted.
-					Finish(false, e.Message);
+					MessageQueue.Instance.PostAction(() => Finish(false, e.Message));
 					return;
 				}
 			}
