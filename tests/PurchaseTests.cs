@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using FenleNix.Default;
 using FenleNix.Default.IAP;
@@ -51,17 +50,10 @@ namespace FenleNix.Tests {
 		/// </summary>
 		private static string Press(string caption) {
 			var menu = UnityEngine.Object.FindObjectsOfType<PurchaseMenu>().Single();
-			var console = Console.Out;
-			var drawn = new StringWriter();
-			Console.SetOut(drawn);
-			try {
-				GUI.PressedButton = caption;
-				menu.OnGUI();
-			} finally {
-				Console.SetOut(console);
-			}
+			GUI.PressedButton = caption;
+			var drawn = Engine.Printed(menu.OnGUI);
 			Assert.Empty(UnityEngine.Object.FindObjectsOfType<PurchaseMenu>());
-			return drawn.ToString();
+			return drawn;
 		}
 
 		private IInAppPurchaseManager Init(IInAppPurchaseManager manager) {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -85,6 +86,21 @@ namespace FenleNix.Tests {
 				Thread.Sleep(5);
 			}
 			return task;
+		}
+
+		/// <summary>
+		/// What the action prints to the console.
+		/// </summary>
+		public static string Printed(Action action) {
+			var console = Console.Out;
+			var printed = new StringWriter();
+			Console.SetOut(printed);
+			try {
+				action();
+			} finally {
+				Console.SetOut(console);
+			}
+			return printed.ToString();
 		}
 	}
 }
