@@ -9,8 +9,8 @@ using System.Linq;
 
 namespace UnityEngine {
 	public enum HideFlags {
-		None = 0,
-		HideAndDontSave = 61
+		None,
+		HideAndDontSave
 	}
 
 	public class Object {
@@ -40,10 +40,7 @@ namespace UnityEngine {
 
 	public class GameObject : Object {
 		public GameObject(string name) {
-			this.name = name;
 		}
-
-		public string name { get; set; }
 
 		public T AddComponent<T>() where T : Component, new() {
 			var component = new T { gameObject = this };
