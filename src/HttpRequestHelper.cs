@@ -24,7 +24,7 @@ namespace FenleNix.Default {
         /// touching the file.
         /// </summary>
         public static HttpStatus SaveResponseToFile(string uri, string fileName) {
-            var response = GetResponse(uri);
+            using var response = GetResponse(uri);
             // GetResponse throws a WebException for most error statuses, so callers must also
             // handle exceptions, not just a non-OK code.
             if (response.StatusCode == HttpStatusCode.OK) {
@@ -35,15 +35,16 @@ namespace FenleNix.Default {
 
 		private static void SaveToFile(HttpWebResponse response, string fileName) {
 			using(var stream = response.GetResponseStream()) {
-				// FileMode.Create truncates an existing file, so a partial download overwrites the
-				// previous cached copy.
-				using(var fs = new BinaryWriter(new FileStream(fileName, FileMode.Create))) {
+				// The body goes to a ".part" file that replaces the previous copy only once it is
+				// complete, so a cut download leaves the cached copy as it was.
+				using(var fs = new BinaryWriter(new FileStream(fileName + ".part", FileMode.Create))) {
 					int bytesRead;
 					var buffer = new byte[1024];
 					while((bytesRead = stream.Read(buffer, 0, buffer.Length)) > 0) {
 						fs.Write(buffer, 0, bytesRead);
 					}
 				}
+				File.Move(fileName + ".part", fileName, true);
 			}
         }
 

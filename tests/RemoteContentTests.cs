@@ -58,19 +58,26 @@ namespace FenleNix.Tests {
 			var manager = Serve("2026-11-02T10:00:00", "notes.txt", "text", "clip.mp4", "video");
 			var unknownType = Engine.Pump(manager.RequestContentList());
 			Assert.Equal("Can't parse content list", unknownType.Error);
+			_server.Answer(ListPath, "[1]");
+			Assert.Equal("Can't parse content list", Engine.Pump(manager.RequestContentList()).Error);
 
 			_server.Dispose();
 			Assert.False(Engine.Pump(manager.RequestContentList()).IsSuccessful);
 		}
 
 		[Fact]
-		public void TheLastListThatParsedSurvivesARestart() {
+		public void ARestartLoadsTheLastListThatParsedOrAnEmptyOne() {
 			Engine.Pump(Serve("2026-11-02T10:00:00", "notes.txt", "text").RequestContentList());
 			_server.Answer(ListPath, "not json");
 			Assert.Equal("Can't parse content list", Engine.Pump(SdkEditor.GetContentManager().RequestContentList()).Error);
 
 			var restarted = new ContentManagerEditor();
 			Assert.Equal("notes.txt", restarted.GetContentList().Single().Identifier);
+
+			File.WriteAllText(Path.Combine(Path.GetTempPath(), "content_list"), "null");
+			var unparsable = new ContentManagerEditor();
+			Assert.Empty(unparsable.GetContentList());
+			unparsable.ClearCache();
 		}
 
 		[Fact]
@@ -128,9 +135,10 @@ namespace FenleNix.Tests {
 				}
 				Assert.Equal(1, _server.Hits("/files/notes.txt"));
 
-				Engine.Pump(Serve("2026-11-02T11:00:00", "notes.txt", "text").RequestContentList());
+				Engine.Pump(Serve("2026-11-02T12:00:00+01:00", "notes.txt", "text").RequestContentList());
+				Assert.Equal(new DateTime(2026, 11, 2, 11, 0, 0, DateTimeKind.Utc), manager.GetContentById("notes.txt").Updated);
 				using (var newer = Engine.Pump(manager.GetContentById("notes.txt").DownloadAsText()).Result) {
-					Assert.Equal("bytes of notes.txt at 2026-11-02T11:00:00", newer.ReadToEnd());
+					Assert.Equal("bytes of notes.txt at 2026-11-02T12:00:00+01:00", newer.ReadToEnd());
 				}
 			} finally {
 				Environment.SetEnvironmentVariable("TZ", zone);
@@ -151,12 +159,43 @@ namespace FenleNix.Tests {
 		}
 
 		[Fact]
+		public void ACachedFileThatCannotBeOpenedFailsTheTask() {
+			var manager = Serve("2026-11-02T10:00:00", "notes.txt", "text");
+			Engine.Pump(manager.RequestContentList());
+			var notes = manager.GetContentById("notes.txt");
+			Engine.Pump(notes.DownloadAsText()).Result.Dispose();
+
+			using (new FileStream(notes.FilePath, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) {
+				Assert.Contains("Can't load file", Engine.Pump(notes.DownloadAsText()).Error);
+				Assert.Contains("Can't load file", Engine.Pump(notes.DownloadAsBinary()).Error);
+				Assert.False(Engine.Pump(notes.ReadTextFromCache()).IsSuccessful);
+				Assert.False(Engine.Pump(notes.ReadBinaryFromCache()).IsSuccessful);
+			}
+		}
+
+		[Fact]
+		public void ADownloadCutShortKeepsTheCachedCopy() {
+			var manager = Serve("2026-11-02T10:00:00", "notes.txt", "text");
+			Engine.Pump(manager.RequestContentList());
+			Engine.Pump(manager.GetContentById("notes.txt").DownloadAsText()).Result.Dispose();
+			Engine.Pump(Serve("2026-11-02T11:00:00", "notes.txt", "text").RequestContentList());
+			_server.CutShort("/files/notes.txt");
+
+			Assert.False(Engine.Pump(manager.GetContentById("notes.txt").DownloadAsText()).IsSuccessful);
+			using (var cached = Engine.Pump(manager.GetContentById("notes.txt").ReadTextFromCache()).Result) {
+				Assert.Equal("bytes of notes.txt at 2026-11-02T10:00:00", cached.ReadToEnd());
+			}
+		}
+
+		[Fact]
 		public void ClearCacheEmptiesTheListAndTheCacheDirectory() {
 			var manager = Serve("2026-11-02T10:00:00", "notes.txt", "text");
 			Engine.Pump(manager.RequestContentList());
 			Engine.Pump(manager.GetContentById("notes.txt").DownloadAsText()).Result.Dispose();
 
+			var handedOut = manager.GetContentList();
 			manager.ClearCache();
+			Assert.Single(handedOut);
 			Assert.Empty(manager.GetContentList());
 			Assert.Empty(Directory.GetFileSystemEntries(Content.CacheDir));
 		}

@@ -14,12 +14,14 @@ using Xunit;
 namespace FenleNix.Tests {
 	/// <summary>
 	/// An HttpListener that answers each path with the status and body set for it, else 404, and
-	/// counts the requests for each path.
+	/// counts the requests for each path; a path that is cut short drops the connection before
+	/// the body's end.
 	/// </summary>
 	internal sealed class TestServer : IDisposable {
 		private readonly HttpListener _listener = new HttpListener();
 		private readonly Dictionary<string, Tuple<int, byte[]>> _answers = new Dictionary<string, Tuple<int, byte[]>>();
 		private readonly Dictionary<string, int> _hits = new Dictionary<string, int>();
+		private readonly HashSet<string> _cutShort = new HashSet<string>();
 
 		/// <param name="host">"*" answers whatever Host a request names, as a proxy must.</param>
 		public TestServer(string host = "127.0.0.1") {
@@ -43,6 +45,10 @@ namespace FenleNix.Tests {
 			lock (_answers) _answers[path] = Tuple.Create(status, body);
 		}
 
+		public void CutShort(string path) {
+			lock (_answers) _cutShort.Add(path);
+		}
+
 		public int Hits(string path) {
 			lock (_answers) return _hits.TryGetValue(path, out var hits) ? hits : 0;
 		}
@@ -57,15 +63,18 @@ namespace FenleNix.Tests {
 				}
 				var path = context.Request.Url.AbsolutePath;
 				Tuple<int, byte[]> answer;
+				bool cutShort;
 				lock (_answers) {
 					_hits[path] = Hits(path) + 1;
 					_answers.TryGetValue(path, out answer);
+					cutShort = _cutShort.Contains(path);
 				}
 				context.Response.StatusCode = answer == null ? 404 : answer.Item1;
 				if (answer != null && context.Request.HttpMethod != "HEAD") {
+					if (cutShort) context.Response.ContentLength64 = answer.Item2.Length + 1;
 					context.Response.OutputStream.Write(answer.Item2, 0, answer.Item2.Length);
 				}
-				context.Response.Close();
+				if (cutShort) context.Response.Abort(); else context.Response.Close();
 			}
 		}
 

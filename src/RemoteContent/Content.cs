@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using FenleNix.Impl;
@@ -49,9 +50,9 @@ namespace FenleNix.Default.RemoteContent {
         }
 
         public static IContent FromJson(System.Collections.Generic.IDictionary<string, object> json) {
-            // Reinterprets the parsed ticks as UTC without conversion; e.g. "10:00" stays 10:00,
-            // only the Kind changes.
-            var updated = DateTime.Parse(json["updated_at"].ToString());
+            // A time without a UTC marker or offset is read as UTC, e.g. "10:00" stays 10:00; one
+            // with a marker or offset is converted to UTC.
+            var updated = DateTime.Parse(json["updated_at"].ToString(), null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
             var normalized = new DateTime(updated.Ticks, DateTimeKind.Utc);
             // The title field is used as the cache file name, so two entries with the same title
             // share one file.
@@ -118,9 +119,9 @@ namespace FenleNix.Default.RemoteContent {
                 task.Finish(false, "File not found");
             } else {
                 try {
-                    var res = new BinaryReader(new FileStream(FilePath, FileMode.Open));
+                    var res = new BinaryReader(new FileStream(FilePath, FileMode.Open, FileAccess.Read));
                     task.FinishSuccessfully(res);
-                } catch (FileNotFoundException ex) {
+                } catch (IOException ex) {
                     Log.E("Can't load file " + FilePath, ex);
                     task.Finish(false, ex.Message);
                 }
@@ -134,9 +135,9 @@ namespace FenleNix.Default.RemoteContent {
                 task.Finish(false, "File not found");
             } else {
                 try {
-                    var res = new StreamReader(new FileStream(FilePath, FileMode.Open));
+                    var res = new StreamReader(new FileStream(FilePath, FileMode.Open, FileAccess.Read));
                     task.FinishSuccessfully(res);
-                } catch (FileNotFoundException ex) {
+                } catch (IOException ex) {
                     Log.E("Can't load file " + FilePath, ex);
                     task.Finish(false, ex.Message);
                 }

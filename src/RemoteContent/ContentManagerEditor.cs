@@ -18,8 +18,7 @@ namespace FenleNix.Default.RemoteContent {
 
         public ContentManagerEditor() {
             EnsureCacheDirExist();
-            // Loading the cached list may set _contentList to null if the cached text no longer
-            // parses.
+            // A cached list that no longer parses leaves the list empty.
             LoadCachedContentList();
         }
 
@@ -46,7 +45,7 @@ namespace FenleNix.Default.RemoteContent {
         /// content_list file lives outside it and survives.
         /// </summary>
         public void ClearCache() {
-            _contentList.Clear();
+            _contentList = new List<IContent>();
             if (Directory.Exists(Content.CacheDir)) {
                 Directory.Delete(Content.CacheDir, true);
                 Directory.CreateDirectory(Content.CacheDir);
@@ -82,7 +81,7 @@ namespace FenleNix.Default.RemoteContent {
                 return;
             }
             var cachedList = File.ReadAllText(fileName);
-            _contentList = ParseResponce(cachedList);
+            _contentList = ParseResponce(cachedList) ?? new List<IContent>();
         }
 
         /// <summary>
@@ -98,11 +97,13 @@ namespace FenleNix.Default.RemoteContent {
                 Log.E("Error parsing responce");
                 return null;
             }
+            if (jsonList == null) {
+                return null;
+            }
             var list = new List<IContent>();
             foreach (var json in jsonList) {
-                // A non-object element throws an InvalidCastException outside the try, which
-                // propagates to the caller.
-                var dictionary = (System.Collections.Generic.IDictionary<string, object>)json;
+                // A non-object element gives null, which FromJson rejects inside the try.
+                var dictionary = json as System.Collections.Generic.IDictionary<string, object>;
                 try {
                     var content = Content.FromJson(dictionary);
                     list.Add(content);

@@ -15,8 +15,8 @@ namespace FenleNix.Default.RemoteContent {
         protected override void ConvertFileToResource() {
             BinaryReader reader;
             try {
-                reader = new BinaryReader(new FileStream(_content.FilePath, FileMode.Open));
-            } catch (FileNotFoundException ex) {
+                reader = new BinaryReader(new FileStream(_content.FilePath, FileMode.Open, FileAccess.Read));
+            } catch (IOException ex) {
                 MessageQueue.Instance.PostAction(() => Finish(false, "Can't load file: " + ex));
                 return;
             }

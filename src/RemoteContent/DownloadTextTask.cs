@@ -11,9 +11,9 @@ namespace FenleNix.Default.RemoteContent {
 			try {
 				// The stream is handed to the caller on success, so the caller owns and must
 				// dispose it.
-				reader = new StreamReader(new FileStream(_content.FilePath, FileMode.Open));
+				reader = new StreamReader(new FileStream(_content.FilePath, FileMode.Open, FileAccess.Read));
 			}
-			catch (FileNotFoundException ex) {
+			catch (IOException ex) {
 				MessageQueue.Instance.PostAction(()=> Finish(false, "Can't load file: " + ex));
 				return;
 			}
