@@ -18,7 +18,7 @@ internal class PushManagerStub : IPushManager {
 
     public ITask Subscribe(string channel) {
         var task = new BasicTask();
-        _subscribeTasks.Add(task);
+        lock (_subscribeTasks) _subscribeTasks.Add(task);
         var timer = new System.Timers.Timer(Latency);
         timer.Elapsed += (a, b) => FinishSubscribe(task, timer);
         timer.Start();
@@ -27,7 +27,7 @@ internal class PushManagerStub : IPushManager {
 
     public ITask Unsubscribe(string channel) {
         var task = new BasicTask();
-        _unsubscribeTasks.Add(task);
+        lock (_unsubscribeTasks) _unsubscribeTasks.Add(task);
         var timer = new System.Timers.Timer(Latency);
         timer.Elapsed += (a, b) => FinishUnsubscribe(task, timer);
         timer.Start();
@@ -47,17 +47,16 @@ internal class PushManagerStub : IPushManager {
 
     private void FinishSubscribe(BasicTask task, System.Timers.Timer timer) {
         FinishTask(task, timer);
-        _subscribeTasks.Remove(task);
+        lock (_subscribeTasks) _subscribeTasks.Remove(task);
     }
 
     private void FinishUnsubscribe(BasicTask task, System.Timers.Timer timer) {
         FinishTask(task, timer);
-        _unsubscribeTasks.Remove(task);
+        lock (_unsubscribeTasks) _unsubscribeTasks.Remove(task);
     }
 
     /// <summary>
-    /// Plain Lists edited from timer threads; concurrent Subscribe/Unsubscribe completions can
-    /// touch them at once.
+    /// Plain Lists edited from timer threads, so each edit holds the list's lock.
     /// </summary>
     private  System.Collections.Generic.IList<BasicTask> _subscribeTasks = new System.Collections.Generic.List<BasicTask>();
     private  System.Collections.Generic.IList<BasicTask> _unsubscribeTasks = new System.Collections.Generic.List<BasicTask>();

@@ -25,7 +25,8 @@ namespace FenleNix.Default.IAP {
 		/// </summary>
 		public static Product CreateFromJson(IDictionary<string,object> json) {
 			Log.D("Current culture: " + CultureInfo.CurrentCulture.LCID);
-			int regionId = CultureInfo.CurrentCulture.LCID;
+			// A neutral culture such as "en" has no region, so its specific culture's is used.
+			int regionId = CultureInfo.CreateSpecificCulture(CultureInfo.CurrentCulture.Name).LCID;
 			// The invariant culture has no region, so RegionInfo would throw; en-US is used
 			// instead.
 			if(regionId == CultureInfo.InvariantCulture.LCID) regionId = CultureInfo.CreateSpecificCulture("en-US").LCID;
