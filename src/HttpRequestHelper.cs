@@ -37,14 +37,15 @@ namespace FenleNix.Default {
 			using(var stream = response.GetResponseStream()) {
 				// The body goes to a ".part" file that replaces the previous copy only once it is
 				// complete, so a cut download leaves the cached copy as it was.
-				using(var fs = new BinaryWriter(new FileStream(fileName + ".part", FileMode.Create))) {
+				var partName = fileName + ".part";
+				using(var fs = new BinaryWriter(new FileStream(partName, FileMode.Create))) {
 					int bytesRead;
 					var buffer = new byte[1024];
 					while((bytesRead = stream.Read(buffer, 0, buffer.Length)) > 0) {
 						fs.Write(buffer, 0, bytesRead);
 					}
 				}
-				File.Move(fileName + ".part", fileName, true);
+				File.Move(partName, fileName, true);
 			}
         }
 

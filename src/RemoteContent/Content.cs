@@ -53,14 +53,13 @@ namespace FenleNix.Default.RemoteContent {
             // A time without a UTC marker or offset is read as UTC, e.g. "10:00" stays 10:00; one
             // with a marker or offset is converted to UTC.
             var updated = DateTime.Parse(json["updated_at"].ToString(), null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
-            var normalized = new DateTime(updated.Ticks, DateTimeKind.Utc);
             // The title field is used as the cache file name, so two entries with the same title
             // share one file.
             var content = new Content {
                 Identifier = json["title"].ToString(),
                 Type = ContentHelper.ParseContentType(json["type"].ToString()),
                 Size = long.Parse(json["size"].ToString()),
-                Updated = normalized
+                Updated = updated
             };
             // A missing or non-object "attachment" throws here, and the caller then rejects the
             // whole list.

@@ -37,7 +37,7 @@ namespace FenleNix.Default.RemoteContent {
 
         public IContent GetContentById(string id) {
             // Returns the first match only; duplicate identifiers shadow later entries.
-            return _contentList == null ? null : _contentList.Find(c => c.Identifier == id);
+            return _contentList.Find(c => c.Identifier == id);
         }
 
         /// <summary>
