@@ -101,15 +101,15 @@ namespace FenleNix.Default {
         private static Texture2D LoadTexture(string path) {
             // The path is resolved against the process working directory, so these textures are
             // found only when running from the project root.
-            var camouflage = new WWW("file://" + System.IO.Path.GetFullPath(path));
-            while (!camouflage.isDone) {
+            var www = new WWW("file://" + System.IO.Path.GetFullPath(path));
+            while (!www.isDone) {
                 System.Threading.Thread.Sleep(1000);
             }
-            if (camouflage.error != null) {
-                Log.E("Can't download texture: " + camouflage.error);
+            if (www.error != null) {
+                Log.E("Can't download texture: " + www.error);
                 return null;
             }
-            return camouflage.textureNonReadable;
+            return www.textureNonReadable;
         }
     }
 }
