@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Threading;
 
 namespace FenleNix.Default.RemoteContent
@@ -24,7 +25,7 @@ namespace FenleNix.Default.RemoteContent
 			_serverTimeStamp = serverTimeStamp;
 			// Starting the task only queues the work, so the download never blocks the caller's
 			// thread.
-			Action = new Action(() => ThreadPool.QueueUserWorkItem(DownloadAsync ));
+			Action = () => ThreadPool.QueueUserWorkItem(DownloadAsync);
 		}
 
 		public IProgressTask<T> NotifyProgressChanged(Action<IProgressTask<T>> callback)
@@ -41,7 +42,7 @@ namespace FenleNix.Default.RemoteContent
 				{
 					var status = HttpRequestHelper.SaveResponseToFile(_content.Url, _content.FilePath);
 					// Any status other than 200 counts as failure, including other 2xx codes.
-					if ((int)status.Code != 200)
+					if (status.Code != HttpStatusCode.OK)
 					{
 						MessageQueue.Instance.PostAction(() => Finish(false, "Error downloading file from server. Server response: " + status));
 						return;
