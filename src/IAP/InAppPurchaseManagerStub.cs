@@ -111,8 +111,7 @@ namespace FenleNix.Default.IAP {
 			Log.D("Queriying products from \"" + Config.InAppListUrl + "\"");
 
 			var response = HttpRequestHelper.HttpGet(Config.InAppListUrl);
-			var products = ParseResponce(response);
-			return products;
+			return ParseResponce(response);
 		}
 		
 		private bool CheckListenerSet()

@@ -70,8 +70,7 @@ namespace FenleNix.Default.IAP {
 		private static IDictionary<string,string> ParseContent(IDictionary<string,object> json) {
 			// A missing or non-object "content" gives null, not an empty map.
 			if (!json.ContainsKey("content")) return null;
-			var j = json["content"];
-			var dict = j as IDictionary<string,object>;
+			var dict = json["content"] as IDictionary<string,object>;
 			if (dict == null) return null;
 			var result = new Dictionary<string,string>();
 			foreach (var pair in dict) {
